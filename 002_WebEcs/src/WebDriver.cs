@@ -1472,6 +1472,53 @@ namespace WebEcs
             return (bFoundForm);
         }
 
+        public bool SubmitFormByLegend2(string sLegend, bool bWait)
+        {
+            WriteCaptureLogMessage("IE Driver method SubmitFormByLegend2() accessed", 0);
+
+            HTMLDocument htmlDocument = (HTMLDocument)ieMain.Document.DomDocument;
+            IHTMLElementCollection htmlElementCollection = htmlDocument.all;
+            HTMLInputElement htmlInputElementSubmit = null;
+            bool bFoundButton = false;
+            string sOriginalUrl = GetLocationUrl();
+            WriteCaptureLogMessage("Original URL is " + sOriginalUrl + "", 0);
+
+            foreach (IHTMLElement htmlElement in htmlElementCollection)
+            {
+                // The legend is looked for on the button itself: the first input element whose
+                // value is the legend (case and outer blanks ignored) is clicked, so its form is
+                // submitted with that button, as a user's click would do it.
+                if ((htmlElement is HTMLInputElement) && (htmlElement.tagName.ToUpper().Equals("INPUT")))
+                {
+                    string sValue = ((HTMLInputElement)htmlElement).value;
+
+                    if ((sValue != null) && (sValue.Trim().ToUpper().Equals(sLegend.Trim().ToUpper())))
+                    {
+                        WriteCaptureLogMessage("Clicking input element with the legend '" + sLegend + "'", 0);
+
+                        htmlInputElementSubmit = (HTMLInputElement)htmlElement;
+                        htmlInputElementSubmit.click();
+
+                        bFoundButton = true;
+                        break;
+                    }
+                }
+            }
+
+            if (!bFoundButton)
+                WriteCaptureLogMessage("Input element with the legend '" + sLegend + "' not found", 0);
+
+            if (bWait && bFoundButton)
+            {
+                WaitForPageForInputElementClick(sOriginalUrl, htmlInputElementSubmit);
+                System.Threading.Thread.Sleep(2000);
+            }
+
+            WriteCaptureLogMessage("IE Driver method SubmitFormByLegend2() complete", 0);
+
+            return (bFoundButton);
+        }
+
         public string GetBoldTextContentsInParagraph(string sFilter)
         {
             WriteCaptureLogMessage("IE Driver method GetBoldTextContentsInParagraph() accessed", 0);

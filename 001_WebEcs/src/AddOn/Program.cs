@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using IeDriver;
+using IeDriver = WebEcs.WebDriver;
 using WebEcs;
 
 namespace AddOn

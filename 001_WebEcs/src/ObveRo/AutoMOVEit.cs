@@ -1,11 +1,12 @@
 using Microsoft.Win32;
+using System.Diagnostics;
 
-namespace ObveRo
+namespace WebEcs
 {
 	/// <summary>
 	/// Handles performing the actions that a site de/registered user would see as steps in the MOVEit Wizard.
 	/// </summary>
-	public class AutoMOVEit : ObveRoBase
+	public class AutoMOVEit : WebEcsBase
 	{
 		//**************** Constants ******************************************
 		//**** Registry paths

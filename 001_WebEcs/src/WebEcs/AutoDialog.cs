@@ -6,8 +6,7 @@ using System.Timers;
 using System.Diagnostics;
 using System.Runtime;
 using System.Runtime.InteropServices;
-using WebDriverEcs.WDIeDriver;
-using NativeWin32;
+using IeDriver = WebEcs.WebDriver;
 
 namespace WebEcs
 {
@@ -497,8 +496,8 @@ namespace WebEcs
 
 			try
 			{
-				// Snapshot of all processes (TH32CS_SNAPPROCESS)
-				hProcessSnapShot = NativeWin32.CreateToolhelp32Snapshot(2, 0);
+				// Snapshot of all processes and threads (TH32CS_SNAPPROCESS | TH32CS_SNAPTHREAD)
+				hProcessSnapShot = NativeWin32.CreateToolhelp32Snapshot(6, 0);
 
 				NativeWin32.PROCESSENTRY32 peProcessEntry;
 				peProcessEntry           = new NativeWin32.PROCESSENTRY32();

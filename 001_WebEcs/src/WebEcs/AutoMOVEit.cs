@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Collections;
 using System.Timers;
+using IeDriver = WebEcs.WebDriver;
 
 namespace WebEcs
 {

@@ -4,9 +4,9 @@ using System.IO;
 using System.Threading;
 using System.Collections;
 using System.Windows.Forms;
-using AutoDialog;
+using static WebEcs.AutoDialog;
 using WebEcs;
-using WebEcsBase;
+using IeDriver = WebEcs.WebDriver;
 
 namespace WebEcs
 {
@@ -93,6 +93,7 @@ namespace WebEcs
 
             WriteCaptureFile("Initializing Web Script", 0);
             webScript = new WebScript();
+            webScript.InitializeWebScript();
             if (!Directory.Exists(webScript.sUploadDirectory)) {
                 Directory.CreateDirectory(webScript.sUploadDirectory);
             }
@@ -113,13 +114,13 @@ namespace WebEcs
                 // The download folder, trusted site entry and popup blocker are set before the
                 // browser starts, so the downloads and dialogs that follow are not held back.
                 SetDownloadDirectoryInRegistry(webScript.sDownloadDirectory);
-                SetWebsiteAsTrustedSiteInRegistry(webScript.sBcBsVtHost, webScript.sBcBsVtDomain);
+                SetWebsiteAsTrustedSiteInRegistry(webScript.sEvraDexHost, webScript.sEvraDexDomain);
                 DisableIePopupBlocker();
 
                 // Background helpers that handle browser popups and watch for a user abort; they
                 // run for the life of the agent.
-                new AutoIePopUp(this, null, "EvnoLix.exe", "EvnoLix.svchost.exe");
-                new CheckForUserAbort(this, null);
+                autoIePopUp = new AutoIePopUp(this, null, "EvnoLix.exe", "EvnoLix.svchost.exe");
+                checkUserAbort = new CheckForUserAbort(this, null);
 
                 WriteCaptureFile("Initializing Web Driver", 0);
                 webDriver = new WebDriver();
@@ -165,8 +166,8 @@ namespace WebEcs
                         // sign-out that follows runs only after that loop ends.
                         if (bAnsi5010) {
 
-                            new AutoIePopUp(this, null, "EvnoLix.exe", "EvnoLix.svchost.exe");
-                            new CheckForUserAbort(this, null);
+                            autoIePopUp = new AutoIePopUp(this, null, "EvnoLix.exe", "EvnoLix.svchost.exe");
+                            checkUserAbort = new CheckForUserAbort(this, null);
 
                             WriteCaptureFile("Initializing Web Driver", 0);
                             webDriver = new WebDriver();
@@ -291,21 +292,21 @@ namespace WebEcs
         public bool NavigateToWebsite()
         {
             try {
-                WriteActivityFile("Navigating to URL " + webScript.sBcBsVtUrl);
-                WriteCaptureFile("Navigating to URL " + webScript.sBcBsVtUrl, 0);
-                ieDriver.NavigateToUrl(webScript.sBcBsVtUrl, true);
+                WriteActivityFile("Navigating to URL " + webScript.sEvraDexUrl);
+                WriteCaptureFile("Navigating to URL " + webScript.sEvraDexUrl, 0);
+                ieDriver.NavigateToUrl(webScript.sEvraDexUrl, true);
                 // The pauses give the page time to load before certificate and error checks read
                 // it.
                 Thread.Sleep(1000);
                 CheckForIe7SecurityCertificateError(ieDriver);
-                if (CheckForUrlNotRetrievedError(ieDriver, webScript.sBcBsVtUrl)) {
+                if (CheckForUrlNotRetrievedError(ieDriver, webScript.sEvraDexUrl)) {
                     return false;
                 }
                 Thread.Sleep(1000);
                 return true;
             }
             catch (Exception ex) {
-                WriteExceptionError("Cannot access '" + webScript.sBcBsVtUrl + "' ", ex);
+                WriteExceptionError("Cannot access '" + webScript.sEvraDexUrl + "' ", ex);
                 return false;
             }
         }

@@ -1,6 +1,6 @@
 using System.Xml;
 using System.IO;
-using IeDriver;
+using IeDriver = WebEcs.WebDriver;
 
 namespace WebEcs
 {
