@@ -38,9 +38,9 @@ cat > "$run/c:\\norrimex\\ecs\\WebEcsStartup.ccs" <<XML
 <WebEcsStartup>
   <LoginName>lorlaprov</LoginName>
   <Password>lorla2024</Password>
-  <TransmitMode>0</TransmitMode>
+  <TransmitMode>${TRANSMIT_MODE:-0}</TransmitMode>
   <IeVersion>11</IeVersion>
-  <Ansi5010>N</Ansi5010>
+  <Ansi5010>${ANSI_5010:-N}</Ansi5010>
 </WebEcsStartup>
 XML
 

@@ -17,9 +17,6 @@ namespace WebEcs.Tests
 
         public WebDriverTests()
         {
-            // The driver's activity file is c:\norrimex\ecs\WebEcsActivity.ccs; under Mono a file
-            // opened by such a name lands in c:/norrimex/ecs below the current folder.
-            Directory.CreateDirectory("c:/norrimex/ecs");
             Directory.CreateDirectory(sWorkFolder);
             webDriver = new WebDriver();
         }
