@@ -40,7 +40,7 @@ namespace WebEcs
         private System.Windows.Forms.WebBrowser ieMain;
         public XmlTextWriter IedXmlCaptureWriter;
 
-        private bool bWaitTimerCanceled;
+        private volatile bool bWaitTimerCanceled;
 
         public WebDriver()
         {
@@ -56,6 +56,8 @@ namespace WebEcs
             IedXmlCaptureWriter = XmlCaptureWriter;
         }
 
+        // Timer callbacks log from pool threads, so one entry is written at a time.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void WriteCaptureLogMessage(string szLogMessage, int iMode)
         {
             if (IedXmlCaptureWriter == null)
@@ -170,6 +172,9 @@ namespace WebEcs
 
             ieMain.Navigate(sUrl);
 
+            if (bWait)
+                bSuccess = WaitForPage();
+
             WriteCaptureLogMessage("IE Driver method NavigateToUrl() complete", 0);
 
             return( bSuccess );
@@ -206,19 +211,28 @@ namespace WebEcs
         {
             WriteCaptureLogMessage("IE Driver method WaitForPageLoad() accessed", 0);
 
+            bWaitTimerCanceled = false;
             System.Timers.Timer aTimer = new System.Timers.Timer();
             aTimer.Elapsed += new ElapsedEventHandler(OnWaitTimer);
             aTimer.Interval = 5000;
             aTimer.Start();
 
-            // This loop has no cancel timer, so it can wait forever if the page never reaches
-            // Complete. The 5-second timer only logs.
+            System.Timers.Timer aCancelTimer = new System.Timers.Timer();
+            aCancelTimer.Elapsed += new ElapsedEventHandler(OnCancelTimer);
+            aCancelTimer.Interval = 60000;
+            aCancelTimer.AutoReset = false;
+            aCancelTimer.Start();
+
+            // The 5-second timer only logs; the one-shot 60-second cancel timer ends the wait if
+            // the page never reaches Complete.
             do
             {
             }
-            while ((ieMain.ReadyState != WebBrowserReadyState.Complete) || (ieMain.IsBusy));
+            while (((ieMain.ReadyState != WebBrowserReadyState.Complete) || (ieMain.IsBusy)) && !bWaitTimerCanceled);
 
             aTimer.Stop();
+            aCancelTimer.Stop();
+            bWaitTimerCanceled = false;
 
             WriteCaptureLogMessage("IE Driver method WaitForPageLoad() complete", 0);
         }
@@ -227,6 +241,7 @@ namespace WebEcs
         {
             WriteCaptureLogMessage("IE Driver method WaitForPage() accessed", 0);
 
+            bWaitTimerCanceled = false;
             System.Timers.Timer aTimer = new System.Timers.Timer();
             aTimer.Elapsed += new ElapsedEventHandler(OnWaitTimer);
             aTimer.Interval = 5000;
@@ -248,9 +263,8 @@ namespace WebEcs
                 {
                     aTimer.Stop();
                     aCancelTimer.Stop();
-                    // The flag is reset here so the next wait does not return false at once. A
-                    // cancel timer that fires after the page finishes loading still leaves the
-                    // flag set, and the next wait then returns false straight away.
+                    // The flag is reset here, and again when a wait starts, so a cancel timer
+                    // that fired after the page finished loading does not end the next wait.
                     bWaitTimerCanceled = false;
                     WriteCaptureLogMessage("IE Driver method WaitForPage() canceled", 0);
                     return( false );
@@ -1310,9 +1324,8 @@ namespace WebEcs
                         {
                             if (htmlElement.innerText.Trim().Length == 0)
                             {
-                                // This breaks without clearing bFound, so the outer while loop
-                                // starts again on a blank selected option. The loop is only left
-                                // through a return.
+                                // A blank selected option ends the search.
+                                bForever = false;
                                 break;
                             }
 
@@ -1327,6 +1340,10 @@ namespace WebEcs
                 }
                 else
                     WriteCaptureLogMessage("Could not find drop box '" + sDropBoxName + "'", 0);
+
+                // With no selected option left in the drop box, there is nothing more to try.
+                if (!bFound)
+                    bForever = false;
             }
 
             WriteCaptureLogMessage("IE Driver method SetDropBoxWithFilter() complete", 0);
@@ -1368,9 +1385,9 @@ namespace WebEcs
                         {
                             if (htmlElement.innerText.Trim().Length == 0)
                             {
-                                // As in SetDropBoxWithFilter, the only way out of the outer loop
-                                // is the return on a match. The code after the loop can only be
-                                // reached if bForever changes.
+                                // As in SetDropBoxWithFilter, a blank selected option ends the
+                                // search.
+                                bForever = false;
                                 break;
                             }
 
@@ -1378,6 +1395,10 @@ namespace WebEcs
                         }
                     }
                 }
+
+                // With no selected option left in the drop box, there is nothing more to try.
+                if (!bFound)
+                    bForever = false;
             }
 
             if (bFound)
@@ -1402,7 +1423,7 @@ namespace WebEcs
 
             object oEvent = null;
             object oObject = iHtmlDocument.CreateEventObject(ref oEvent);
-            iHtmlDocument.FireEvent(sEventName, ref oObject);
+            ((IHTMLElement3)htmlDropBox).FireEvent(sEventName, ref oObject);
 
             if (bWait)
                 WaitForPage();
@@ -1444,9 +1465,8 @@ namespace WebEcs
 
             foreach (IHTMLElement htmlElement in htmlElementCollection)
             {
-                // Every form whose inner HTML contains the legend is submitted, so a legend found
-                // in several forms posts all of them. If no form matches, the wait helper receives
-                // a null form.
+                // The first form whose inner HTML contains the legend is submitted. If no form
+                // matches, there is nothing to wait for.
                 if ((htmlElement is HTMLFormElementClass) && (htmlElement != null))
                 {
                     if (htmlElement.innerHTML.ToUpper().IndexOf(sLegend.ToUpper()) >= 0)
@@ -1457,11 +1477,12 @@ namespace WebEcs
                         htmlFormElementSubmit.submit();
 
                         bFoundForm = true;
+                        break;
                     }
                 }
             }
 
-            if (bWait)
+            if (bWait && bFoundForm)
             {
                 WaitForPageForFormElementSubmit( sOriginalUrl, htmlFormElementSubmit );
                 System.Threading.Thread.Sleep(2000);
@@ -1623,9 +1644,8 @@ namespace WebEcs
 
             HTMLDocument htmlDocument = (HTMLDocument)ieMain.Document.DomDocument;
 
-            StreamWriter sw = new StreamWriter(sFilePathName);
-            sw.Write(htmlDocument.body.innerText);
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(sFilePathName))
+                sw.Write(htmlDocument.body.innerText);
 
             WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
         }
@@ -1636,9 +1656,8 @@ namespace WebEcs
 
             HTMLDocument htmlDocument = (HTMLDocument)ieMain.Document.DomDocument;
 
-            StreamWriter sw = new StreamWriter(sFilePathName);
-            sw.Write(htmlDocument.body.innerHTML);
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(sFilePathName))
+                sw.Write(htmlDocument.body.innerHTML);
 
             WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
         }
@@ -2432,9 +2451,8 @@ namespace WebEcs
 
             WriteCaptureLogMessage("IE Driver method GetElementInFrame() complete", 0);
 
-            // The index is passed as a string, and a string index asks for a named item rather
-            // than a position.
-            return ((HTMLInputElement)htmlDocument2.all.item(sElementName, iElementIndex.ToString()));
+            // The index is passed as a number: the position among the items of that name.
+            return ((HTMLInputElement)htmlDocument2.all.item(sElementName, iElementIndex));
         }
 
         public bool ClickButtonInFrame(string sFrameName, string sButtonName, bool bWait)
@@ -2555,8 +2573,8 @@ namespace WebEcs
 
             WriteCaptureLogMessage("Searching for link '" + sLinkName + "' in frame '" + sFrameName + "'", 0);
 
-            // Unlike ClickLink, the loop keeps going after a click, so every matching anchor in
-            // the frame is clicked.
+            // As in ClickLink, only the first matching anchor in the frame is clicked; the click
+            // may load another page.
             foreach (IHTMLElement htmlElement in htmlElementCollection)
             {
                 if (htmlElement.tagName.ToUpper().Equals("A"))
@@ -2577,6 +2595,7 @@ namespace WebEcs
                         }
 
                         bFound = true;
+                        break;
                     }
                 }
             }
@@ -2653,6 +2672,7 @@ namespace WebEcs
                         }
 
                         bFound = true;
+                        break;
                     }
                 }
             }
@@ -2831,7 +2851,7 @@ namespace WebEcs
                     string sFormHtml = htmlElement.outerHTML;
 
                     // IndexOf > 0 misses contents only at position 0, which is always the "<" of
-                    // the form's tag. Every matching form is submitted.
+                    // the form's tag. Only the first matching form is submitted.
                     if (sFormHtml.ToUpper().IndexOf(sFormContents.ToUpper()) > 0)
                     {
                         IHTMLFormElement htmlForm = (IHTMLFormElement)htmlElement;
@@ -2848,6 +2868,7 @@ namespace WebEcs
                         }
 
                         bFound = true;
+                        break;
                     }
                 }
             }
@@ -3148,6 +3169,7 @@ namespace WebEcs
         {
             HttpWebRequest  request;
             HttpWebResponse response = null;
+            FileStream fs = null;
             try
             {
                 request = (HttpWebRequest) WebRequest.Create(sUri);
@@ -3157,7 +3179,7 @@ namespace WebEcs
                 request.AllowWriteStreamBuffering = false;
                 response = (HttpWebResponse) request.GetResponse();
                 Stream s = response.GetResponseStream();
-                FileStream fs = new FileStream(sFilePath, FileMode.Create);
+                fs = new FileStream(sFilePath, FileMode.Create);
                 byte[] buf = new byte[256];
                 int cnt = s.Read(buf, 0, buf.Length);
                 while (cnt > 0)
@@ -3170,8 +3192,11 @@ namespace WebEcs
                 response.Close();
 
             }
-            catch (WebException)
+            catch (Exception)
             {
+                // The file and the response (with its stream) are closed on any error.
+                if (fs != null)
+                    fs.Close();
                 if (response != null)
                     response.Close();
                 throw;
@@ -3234,9 +3259,8 @@ namespace WebEcs
                 WriteCaptureLogMessage("Obtained interface to IE session '" + ieBrowser.LocationURL + "'", 0);
 
                 HTMLDocument htmlDocument = (HTMLDocument)ieBrowser.Document;
-                StreamWriter sw = new StreamWriter(sFilePathName);
-                sw.Write(htmlDocument.body.innerText);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(sFilePathName))
+                    sw.Write(htmlDocument.body.innerText);
 
                 ieBrowser.Quit();
                 bSuccess = true;
@@ -3283,8 +3307,8 @@ namespace WebEcs
 
                     if (htmlDocument2 == null)
                     {
-                        // Any failure is logged and null is returned, so the callers below throw
-                        // on a window that is not HTML.
+                        // Any failure is logged and null is returned; the callers below then
+                        // give an empty page or click nothing.
                         throw new System.Runtime.InteropServices.COMException("Unable to cast an object of type IHTMLDocument");
                     }
                 }
@@ -3301,13 +3325,14 @@ namespace WebEcs
         public string GetInnerHtmlFromHwnd(IntPtr hWnd)
         {
             IHTMLDocument2 htmlDocument2 = GetIeDocumentFromHwnd(hWnd);
-            return (htmlDocument2.body.innerHTML);
+            return ((htmlDocument2 == null) ? "" : htmlDocument2.body.innerHTML);
         }
 
         public void ClickActiveElementFromHwnd(IntPtr hWnd)
         {
             IHTMLDocument2 htmlDocument2 = GetIeDocumentFromHwnd(hWnd);
-            htmlDocument2.activeElement.click();
+            if (htmlDocument2 != null)
+                htmlDocument2.activeElement.click();
         }
     }
 }

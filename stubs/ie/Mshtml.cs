@@ -48,6 +48,11 @@ namespace mshtml
         void submit();
     }
 
+    public interface IHTMLElement3
+    {
+        bool FireEvent(string sEventName, ref object oEventObject);
+    }
+
     public interface HTMLSelectElement : IHTMLElement
     {
     }
@@ -111,16 +116,16 @@ namespace mshtml
             alElements = alElementList;
         }
 
-        // item(position) or item(name or id, index among the matches); a string index is taken
-        // as the number it holds.
+        // item(position) or item(name or id, index among the matches); an index that is not a
+        // number finds nothing.
         public object item(object oName, object oIndex)
         {
             if (oName is int)
                 return (GetAt(alElements, (int)oName));
 
-            int iIndex = 0;
-            if ((oIndex != null) && !int.TryParse(Convert.ToString(oIndex), out iIndex))
+            if ((oIndex != null) && !(oIndex is int))
                 return (null);
+            int iIndex = (oIndex == null) ? 0 : (int)oIndex;
 
             string sName = Convert.ToString(oName);
             List<IeElement> alMatches = alElements.FindAll(delegate (IeElement ieElement)
@@ -699,11 +704,17 @@ namespace mshtml
         }
     }
 
-    internal class HTMLSelectElementClass : IeElement, HTMLSelectElement
+    internal class HTMLSelectElementClass : IeElement, HTMLSelectElement, IHTMLElement3
     {
         internal HTMLSelectElementClass(HTMLDocumentClass htmlOwnerDocument, HtmlNode hnElementNode)
             : base(htmlOwnerDocument, hnElementNode)
         {
+        }
+
+        // No script engine, so no handler runs.
+        public bool FireEvent(string sEventName, ref object oEventObject)
+        {
+            return (false);
         }
 
         // A drop box with no selected option shows (and selects) its first one.

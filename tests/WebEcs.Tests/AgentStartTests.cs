@@ -214,6 +214,44 @@ namespace WebEcs.Tests
         }
 
         [Fact]
+        public void WizardUploadRemovesEachFileOnlyInItsOwnTurn()
+        {
+            using (TestPageServer testServer = new TestPageServer())
+            using (AgentRun run = new AgentRun())
+            {
+                // Without a startup script the agent stops at once; the upload runs on from there.
+                EvnoLixMain agent = RunInProcess(run);
+                agent.webScript = new WebScript();
+                agent.webScript.sUploadDirectory = run.sUploadDir;
+                Directory.CreateDirectory(run.sUploadDir);
+                File.WriteAllText(run.sUploadDir + "claims0105.txt", "ISA*00*CLAIMS 0105*~");
+                File.WriteAllText(run.sUploadDir + "claims0106.txt", "ISA*00*CLAIMS 0106*~");
+                testServer.AddPage("home", "<html><head><title>Home</title></head><body>Upload Wizard</body></html>");
+                agent.ieDriver = new WebDriver();
+                agent.ieDriver.NavigateToUrl(testServer.Url("home"), true);
+
+                string sOldDir = Directory.GetCurrentDirectory();
+                Directory.SetCurrentDirectory(run.sRunDir);
+                try
+                {
+                    // The wizard shows no message here, so each upload counts as done.
+                    Assert.True(agent.UploadClaimsFileViaWizard());
+                    agent.WriteCaptureFile("Test finished", 2);
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(sOldDir);
+                }
+
+                string sCapture = run.Read(WebEcsBase.WEB_ECS_CAPTURE_FILE);
+                foreach (string sFile in new string[] { "claims0105.txt", "claims0106.txt" })
+                    Assert.True(sCapture.IndexOf("Deleting '" + sFile + "'") > sCapture.IndexOf("Attempting to upload file '" + sFile + "'"), sFile);
+                Assert.Equal(2, agent.iFilesUploaded);
+                Assert.Empty(Directory.GetFiles(run.sUploadDir));
+            }
+        }
+
+        [Fact]
         public void DateRangeHasOneEntryADayInTheFileTableForm()
         {
             WebEcsBase webBase = new WebEcsBase();

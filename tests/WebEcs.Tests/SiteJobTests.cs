@@ -105,6 +105,21 @@ namespace WebEcs.Tests
         }
 
         [Fact]
+        public void WizardIsNotInstalledWhenTheAgentRuns64Bit()
+        {
+            File.WriteAllText(run.sUploadDir + "claims0105.txt", "ISA*00*CLAIMS 0105*~");
+            run.WriteStartupScript("<LoginName>lorlaprov</LoginName><Password>lorla2024</Password><TransmitMode>1</TransmitMode>" +
+                "<WizardInstall>1</WizardInstall><IeVersion>8</IeVersion>");
+
+            run.RunToEnd(AgentRun.AgentExe, 600);
+
+            string sCapture = run.Read(WebEcsBase.WEB_ECS_CAPTURE_FILE);
+            Assert.Contains("cannot be used in a 64-bit environment", sCapture);
+            Assert.DoesNotContain("Installing the MOVEit ActiveX", sCapture);
+            Assert.Equal("ISA*00*CLAIMS 0105*~", SiteFile("Inbox/lorlaprov/claims0105.txt"));
+        }
+
+        [Fact]
         public void NewReportsDownloadSkippingFilesAlreadyThereThenSignOut()
         {
             File.WriteAllText(run.sDownloadDir + "CLM0112A.txt", "kept");

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace WebEcs.Tests
@@ -37,6 +38,17 @@ namespace WebEcs.Tests
         {
             webDriver.NavigateToUrl(testServer.Url(sPath), true);
             Assert.True(webDriver.WaitForPage());
+        }
+
+        // A call that could loop forever runs on a thread of its own, so a hang fails the test.
+        private static T Within<T>(int iSeconds, Func<T> fCall)
+        {
+            T tResult = default(T);
+            Thread thCall = new Thread(() => tResult = fCall());
+            thCall.IsBackground = true;
+            thCall.Start();
+            Assert.True(thCall.Join(iSeconds * 1000), "The call did not return within " + iSeconds + " s");
+            return tResult;
         }
 
         private void AddFileTable()
@@ -110,6 +122,50 @@ namespace WebEcs.Tests
         }
 
         [Fact]
+        public void WaitForPageLoadGivesUpOnAPageThatNeverLoads()
+        {
+            // No page was opened, so the browser never reaches Complete.
+            Within(90, () => { webDriver.WaitForPageLoad(); return true; });
+
+            testServer.AddPage("home", Page("Home", ""));
+            Open("home");
+        }
+
+        [Fact]
+        public void SubmitFormByLegendPostsOnlyTheFirstFormWithTheLegend()
+        {
+            testServer.AddPage("password", Page("Change Password",
+                "<form method='post' action='/password/change'><input type='password' name='newpw1'><input type='submit' value='Change Password'></form>" +
+                "<form method='post' action='/password/help'>Forgot how to Change Password?<input type='submit' value='Help'></form>"));
+            testServer.AddPage("password/change", Page("Password changed", ""));
+            testServer.AddPage("password/help", Page("Help", ""));
+            Open("password");
+
+            Assert.True(webDriver.SubmitFormByLegend("Change Password", true));
+
+            Assert.Single(testServer.Requests("password/change"));
+            Assert.Empty(testServer.Requests("password/help"));
+            Assert.Equal("Password changed", webDriver.GetLocationName());
+        }
+
+        [Fact]
+        public void SetDropBoxWithFilterFindsTheOptionOrGivesUp()
+        {
+            testServer.AddPage("plans", Page("Plans",
+                "<select name='plan'><option>Blue Basic (NH)</option><option>Blue Plus (VT)</option></select>" +
+                "<select name='region'><option selected></option><option>North (VT)</option></select>"));
+            Open("plans");
+
+            Assert.Equal("Blue Plus (VT)", webDriver.SetDropBoxWithFilter("plan", "Blue Plus", "VT", false));
+            Open("plans");
+            Assert.Equal("", Within(30, () => webDriver.SetDropBoxWithFilters("plan", "Blue Plus", "VT", "NH", false)));
+            Open("plans");
+            Assert.Equal("", Within(30, () => webDriver.SetDropBoxWithFilter("plan", "Gold", "VT", false)));
+            // A blank selected option ends the search.
+            Assert.Equal("", Within(30, () => webDriver.SetDropBoxWithFilter("region", "North", "VT", false)));
+        }
+
+        [Fact]
         public void CheckPageForMessageSearchesThePageText()
         {
             testServer.AddPage("home", Page("Home", "<div><p>Your password will <b>expire</b> in 5 days.</p></div>"));
@@ -152,6 +208,27 @@ namespace WebEcs.Tests
 
             Assert.True(webDriver.CheckFrameForMessage("main", "files in folder"));
             Assert.False(webDriver.CheckFrameForMessage("menu", "files in folder"));
+        }
+
+        [Fact]
+        public void FrameClicksTakeOneMatchingElement()
+        {
+            testServer.AddPage("frames", "<html><head><title>Folders</title></head><frameset cols='20%,80%'>" +
+                "<frame name='menu' src='/menu'><frame name='main' src='/files'></frameset></html>");
+            testServer.AddPage("menu", Page("Menu", "<a href='/audit'>Audit</a> <a href='/audit/old'>Old Audit</a>"));
+            testServer.AddPage("files", Page("Files", "<form method='post' action='/files/act'>" +
+                "<input type='submit' name='act' value='Delete'><input type='submit' name='act' value='Download'></form>"));
+            testServer.AddPage("files/act", Page("Done", ""));
+            testServer.AddPage("audit", Page("Audit", ""));
+            testServer.AddPage("audit/old", Page("Old Audit", ""));
+            Open("frames");
+
+            Assert.True(webDriver.ClickButtonWithValueInFrame("main", "act", "Download", false));
+            Assert.True(webDriver.ClickLinkInFrame("menu", "audit", false));
+
+            Assert.Single(testServer.Requests("files/act"));
+            Assert.Single(testServer.Requests("audit"));
+            Assert.Empty(testServer.Requests("audit/old"));
         }
 
         [Fact]

@@ -45,9 +45,9 @@ namespace WebEcs
 				WriteCaptureFile("Checking the registry to see if the MOVEit ActiveX Wizard 5.0.0 is installed", EventLogEntryType.Information);
 
 				//**** Check for the registry entry for the 5.0.0 version of the ActiveX control
-				regKey = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH_MOVEIT_5_0_0, true);
-				// Only the key's presence counts; no version value is read, and a key that exists
-				// but cannot be opened for writing lands in the catch and reports false.
+				regKey = Registry.LocalMachine.OpenSubKey(REGISTRY_PATH_MOVEIT_5_0_0, false);
+				// Only the key's presence counts; no version value is read, and the key is opened
+				// read-only, so a standard user without write rights still finds it.
 				if (regKey != null)
 				{
 					//*** Found it

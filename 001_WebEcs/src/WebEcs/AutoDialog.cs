@@ -824,6 +824,7 @@ namespace WebEcs
 			private Boolean bCaughtButtonOk;
 			private Boolean bCaughtButtonYes;
 			private Boolean bCaughtSearchMessage;
+			private Boolean bCaughtMessageInDialog;
 			private IntPtr hWndChildButton          = IntPtr.Zero;
 			private String sSearchMessage           = "";
 
@@ -882,6 +883,8 @@ namespace WebEcs
 				)
 				{
 					bCaughtMessageDialog = true;
+					// Each dialog is judged on its own children: buttons and message seen in it.
+					bCaughtButtonOk = bCaughtButtonYes = bCaughtMessageInDialog = false;
 					NativeWin32.WndEnumProc wndCallBack = new NativeWin32.WndEnumProc(EnumThreadChildWindowsProc);
 					NativeWin32.EnumChildWindows(hWnd, wndCallBack, IntPtr.Zero);
 				}
@@ -925,16 +928,16 @@ namespace WebEcs
 
 					// Search for message
 					if (sButton.ToUpper().IndexOf(sSearchMessage.ToUpper()) >= 0)
-						bCaughtSearchMessage = true;
+						bCaughtSearchMessage = bCaughtMessageInDialog = true;
 
-					// Click OK or YES button once the message was found
-					if (bCaughtSearchMessage)
+					// Click OK or YES button once the message was found in this dialog
+					if (bCaughtMessageInDialog)
 					{
 						if (bCaughtButtonOk || bCaughtButtonYes)
 						{
 							BringWindowToForeground(NativeWin32.GetParent(hWnd));
-							NativeWin32.SendMessage(hWnd, NativeWin32.WM_LBUTTONDOWN, 0, 0);
-							NativeWin32.SendMessage(hWnd, NativeWin32.WM_LBUTTONUP, 0, 0);
+							NativeWin32.SendMessage(hWndChildButton, NativeWin32.WM_LBUTTONDOWN, 0, 0);
+							NativeWin32.SendMessage(hWndChildButton, NativeWin32.WM_LBUTTONUP, 0, 0);
 						}
 					}
 				}

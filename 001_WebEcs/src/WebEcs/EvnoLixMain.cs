@@ -557,10 +557,10 @@ namespace WebEcs
         {
             try {
                 if (NavigateToAccountOptionsPage()) {
-                    // Installation is tried only on browser versions below 9, and only when the
-                    // wizard is not already present. The result replaces the install flag for the
-                    // rest of the run.
-                    if (IeVersion < 9 && !bWizardInstall) {
+                    // Installation is tried only on browser versions below 9, only when the
+                    // wizard is not already present, and never in a 64-bit environment. The result
+                    // replaces the install flag for the rest of the run.
+                    if (IeVersion < 9 && !bWizardInstall && !CheckIfRunning64Bit()) {
                         bWizardInstall = InstallWizardAccountOption();
                     }
                     DetermineMoveItWizardStatus(bWizardInstall);
@@ -598,7 +598,7 @@ namespace WebEcs
                 if (NavigateToAccountOptionsPage()) {
                     // Same install rule as the upload setup; configuration runs only when the
                     // wizard is present.
-                    if (IeVersion < 9 && !bWizardInstall) {
+                    if (IeVersion < 9 && !bWizardInstall && !CheckIfRunning64Bit()) {
                         bWizardInstall = InstallWizardAccountOption();
                     }
                     if (bWizardInstall) {
@@ -637,6 +637,8 @@ namespace WebEcs
                     if (autoWizardUpload.WizardUploadSuccessMessageSeen()) {
                         WriteCaptureFile("MOVEit Upload Wizard automation completed, upload was successful", 0);
                         WriteActivityFile("Upload completed successfully");
+                        // The wizard automation has already removed the files it uploaded.
+                        iFilesUploaded++;
                     }
                     else {
                         if (autoWizardUpload.WizardUploadFailureMessageSeen()) {
@@ -644,13 +646,13 @@ namespace WebEcs
                             WriteActivityFile("Upload may not have been successful");
                         }
                         else {
-                            // With neither success nor failure seen, the upload is counted and the
-                            // whole upload folder is emptied, which clears files later in this
-                            // loop as well.
+                            // With neither success nor failure seen, the upload is counted and only
+                            // this file is removed; files later in this loop wait for their turn.
                             WriteCaptureFile("MOVEit Upload Wizard automation completed, however success message not seen (check if disabled)", 0);
                             WriteActivityFile("Upload completed");
                             iFilesUploaded++;
-                            EmptyFolderOfAllFiles(webScript.sUploadDirectory);
+                            WriteCaptureFile("Deleting '" + sFileName + "' from Norrimex upload folder", 0);
+                            file.Delete();
                         }
                     }
                     WriteActivityFile("BC/BS VT file upload process completed via MOVEit wizard");

@@ -81,26 +81,33 @@ namespace WebEcs
     {
       if (File.Exists(EVNOLIX_SCRIPT_FILE))
       {
-        // The reader is never closed, so the file handle stays open until the reader is collected.
+        // The reader is closed when the read ends, also when malformed XML stops it.
         XmlTextReader xtrReader = new XmlTextReader(EVNOLIX_SCRIPT_FILE);
-        // With no resolver, external DTDs and entities named in the file are not fetched while it
-        // is read.
-        xtrReader.XmlResolver = null;
-
-        //  Step over start-element for Script.
-        xtrReader.Read();
-
-        // Each element handler reads through the text, so the loop moves on from wherever the
-        // handler left the reader.
-        while (xtrReader.Read())
+        try
         {
-          if (xtrReader.IsStartElement())
-          { 
-            // Unknown element names match no constant below and are skipped, leaving their default
-            // in place.
-            ProcessXmlElement(xtrReader);
-          }//  end if (IsStartElement)
-        }//  end while
+          // With no resolver, external DTDs and entities named in the file are not fetched while it
+          // is read.
+          xtrReader.XmlResolver = null;
+
+          //  Step over start-element for Script.
+          xtrReader.Read();
+
+          // Each element handler reads through the text, so the loop moves on from wherever the
+          // handler left the reader.
+          while (xtrReader.Read())
+          {
+            if (xtrReader.IsStartElement())
+            { 
+              // Unknown element names match no constant below and are skipped, leaving their default
+              // in place.
+              ProcessXmlElement(xtrReader);
+            }//  end if (IsStartElement)
+          }//  end while
+        }
+        finally
+        {
+          xtrReader.Close();
+        }
       }//  end if (EvnoLix Script file found)
     }//  end InitializeWebScript
 
