@@ -232,7 +232,6 @@ namespace WebEcs
 
             aTimer.Stop();
             aCancelTimer.Stop();
-            bWaitTimerCanceled = false;
 
             WriteCaptureLogMessage("IE Driver method WaitForPageLoad() complete", 0);
         }
@@ -1339,11 +1338,11 @@ namespace WebEcs
                     WriteCaptureLogMessage("Could not find options '" + sSelectedValue + "', '" + sFilter + "'", 0);
                 }
                 else
+                {
+                    // With no selected option left in the drop box, there is nothing more to try.
                     WriteCaptureLogMessage("Could not find drop box '" + sDropBoxName + "'", 0);
-
-                // With no selected option left in the drop box, there is nothing more to try.
-                if (!bFound)
                     bForever = false;
+                }
             }
 
             WriteCaptureLogMessage("IE Driver method SetDropBoxWithFilter() complete", 0);
