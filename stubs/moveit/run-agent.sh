@@ -8,8 +8,8 @@ port="${PORT:-18080}"
 run="$(mktemp -d /tmp/evnolix-run.XXXXXX)"
 site="http://127.0.0.1:$port"
 
-exe="$top/001_WebEcs/bin/Debug/net48/EvnoLix.exe"
-[ "${1:-}" = "addon" ] && exe="$top/001_WebEcs/src/AddOn/bin/Debug/net48/EvnoLix.exe"
+exe="$top/EvnoLix/bin/Debug/net48/EvnoLix.exe"
+[ "${1:-}" = "addon" ] && exe="$top/EvnoLix/src/AddOn/bin/Debug/net48/EvnoLix.exe"
 
 cp -r "$top/stubs/moveit/data" "$run/site"
 mono "$top/stubs/moveit/bin/Debug/net48/MoveItStub.exe" "$port" "$run/site" > "$run/site.log" 2>&1 &

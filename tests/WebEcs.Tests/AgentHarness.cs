@@ -102,7 +102,7 @@ namespace WebEcs.Tests
                 DirectoryInfo diDir = new DirectoryInfo(Path.GetDirectoryName(AgentExe));
                 while (!File.Exists(Path.Combine(diDir.FullName, "WebEcs.slnx")))
                     diDir = diDir.Parent;
-                return Path.Combine(diDir.FullName, "001_WebEcs/src/AddOn/bin/Debug/net48/EvnoLix.exe");
+                return Path.Combine(diDir.FullName, "EvnoLix/src/AddOn/bin/Debug/net48/EvnoLix.exe");
             }
         }
 
