@@ -51,9 +51,9 @@ namespace WebEcs
         /// </summary>
         private bool SearchForMoveItOptionsDialog(System.IntPtr hWnd, System.IntPtr lParam)
         {
-            NativeWin32.STRINGBUFFER sbClassName;
-            NativeWin32.GetWindowText(hWnd, out sbClassName, 256);
-            System.String sDialogTitle = sbClassName.szText;
+            NativeWin32.STRINGBUFFER sbDialogTitle;
+            NativeWin32.GetWindowText(hWnd, out sbDialogTitle, 256);
+            System.String sDialogTitle = sbDialogTitle.szText;
 
             // Untitled windows are skipped before the prefix test to save work. An empty title
             // could never start with the non-empty dialog title anyway.
@@ -124,11 +124,11 @@ namespace WebEcs
                             // This posts WM_COMMAND to the parent with command id 1012 and
                             // BN_CLICKED, with the button handle as lParam. That is the same
                             // notification a real click would produce.
-                            NativeWin32.SendMessage(hOptionsDialog, (uint)NativeWin32.WM_COMMAND, MakeWParam(1012, NativeWin32.BN_CLICKED), hAskButton);
+                            NativeWin32.SendMessage(hOptionsDialog, NativeWin32.WM_COMMAND, MakeWParam(1012, NativeWin32.BN_CLICKED), hAskButton);
                             Thread.Sleep(500);
                             // IDOK with BN_CLICKED is the standard notification for confirming a
                             // dialog.
-                            NativeWin32.SendMessage(hOptionsDialog, (uint)NativeWin32.WM_COMMAND, MakeWParam(NativeWin32.IDOK,      NativeWin32.BN_CLICKED), hOkButton);
+                            NativeWin32.SendMessage(hOptionsDialog, NativeWin32.WM_COMMAND, MakeWParam(NativeWin32.IDOK,      NativeWin32.BN_CLICKED), hOkButton);
                             Thread.Sleep(500);
                         }
                         return true;
@@ -223,9 +223,9 @@ namespace WebEcs
 
         private bool SearchForMoveItUploadDialog(System.IntPtr hWnd, System.IntPtr lParam)
         {
-            NativeWin32.STRINGBUFFER sbClassName;
-            NativeWin32.GetWindowText(hWnd, out sbClassName, 256);
-            System.String sDialogTitle  = sbClassName.szText;
+            NativeWin32.STRINGBUFFER sbDialogTitle;
+            NativeWin32.GetWindowText(hWnd, out sbDialogTitle, 256);
+            System.String sDialogTitle  = sbDialogTitle.szText;
 
             if (sDialogTitle.Length == 0)
             {
@@ -472,9 +472,9 @@ namespace WebEcs
                 if (!hOpenButton.Equals(System.IntPtr.Zero))
                 {
                     webBase.WriteCaptureFile("Button '&Open' found", 4);
-                    // Command id 1 with BN_CLICKED is sent to the dialog itself, with the found
+                    // IDOK with BN_CLICKED is sent to the dialog itself, with the found
                     // button as lParam, so the dialog acts as if Open were clicked.
-                    NativeWin32.SendMessage(hDialog, (uint)NativeWin32.WM_COMMAND, MakeWParam(1, NativeWin32.BN_CLICKED), hOpenButton);
+                    NativeWin32.SendMessage(hDialog, NativeWin32.WM_COMMAND, MakeWParam(NativeWin32.IDOK, NativeWin32.BN_CLICKED), hOpenButton);
                     return true;
                 }
                 else
@@ -708,9 +708,9 @@ namespace WebEcs
 
         private bool SearchForMoveItDownloadDialog(System.IntPtr hWnd, System.IntPtr lParam)
         {
-            NativeWin32.STRINGBUFFER sbClassName;
-            NativeWin32.GetWindowText(hWnd, out sbClassName, 256);
-            System.String sDialogTitle  = sbClassName.szText;
+            NativeWin32.STRINGBUFFER sbDialogTitle;
+            NativeWin32.GetWindowText(hWnd, out sbDialogTitle, 256);
+            System.String sDialogTitle  = sbDialogTitle.szText;
 
             if (sDialogTitle.Length == 0)
             {
@@ -798,7 +798,7 @@ namespace WebEcs
                     webBase.WriteCaptureFile("Button '&Save' special found", 4);
                     // Command id 1015 with the Save button as lParam. It is sent to the download
                     // dialog, not to the button itself.
-                    NativeWin32.SendMessage(hDialog, (uint)NativeWin32.WM_COMMAND, MakeWParam(1015, NativeWin32.BN_CLICKED), hSaveButton);
+                    NativeWin32.SendMessage(hDialog, NativeWin32.WM_COMMAND, MakeWParam(1015, NativeWin32.BN_CLICKED), hSaveButton);
                     return true;
                 }
                 else
@@ -952,9 +952,9 @@ namespace WebEcs
                 if (!hSaveButton.Equals(System.IntPtr.Zero))
                 {
                     webBase.WriteCaptureFile("Button '&Save' found", 4);
-                    // Command id 1 with BN_CLICKED confirms the save dialog, as with the Open
+                    // IDOK with BN_CLICKED confirms the save dialog, as with the Open
                     // button in the upload flow.
-                    NativeWin32.SendMessage(hDialog, (uint)NativeWin32.WM_COMMAND, MakeWParam(1, NativeWin32.BN_CLICKED), hSaveButton);
+                    NativeWin32.SendMessage(hDialog, NativeWin32.WM_COMMAND, MakeWParam(NativeWin32.IDOK, NativeWin32.BN_CLICKED), hSaveButton);
                     return true;
                 }
                 else
