@@ -172,13 +172,13 @@ namespace WebEcs
 		public void BringWindowToForeground(IntPtr hWnd)
 		{
 			// Get current thread for IE browser
-			Int32 AttachThread = NativeWin32.GetCurrentThreadId();
+			Int32 iCurrentThreadId = NativeWin32.GetCurrentThreadId();
 
 			// Get thread for foreground window of IE pop-up
-			Int32 ProcessThread = NativeWin32.GetWindowThreadProcessId(NativeWin32.GetForegroundWindow(), 0);
+			Int32 iWindowThreadId = NativeWin32.GetWindowThreadProcessId(NativeWin32.GetForegroundWindow(), 0);
 
 			// Attach current thread to foreground IE pop-up thread
-			NativeWin32.AttachThreadInput(AttachThread, ProcessThread, true);
+			NativeWin32.AttachThreadInput(iCurrentThreadId, iWindowThreadId, true);
 
 			// Restore, bring to top and activate IE pop-up
 			NativeWin32.ShowWindow(hWnd, NativeWin32.SW_RESTORE);
@@ -186,7 +186,7 @@ namespace WebEcs
 			NativeWin32.SetForegroundWindow(hWnd);
 
 			// Detach threads
-			NativeWin32.AttachThreadInput(AttachThread, ProcessThread, false);
+			NativeWin32.AttachThreadInput(iCurrentThreadId, iWindowThreadId, false);
 		}
 
 		/// <summary>
@@ -197,19 +197,19 @@ namespace WebEcs
 		public void ActivateForegroundWindow(IntPtr hWnd)
 		{
 			// Get current thread for IE browser
-			Int32 AttachThread = NativeWin32.GetCurrentThreadId();
+			Int32 iCurrentThreadId = NativeWin32.GetCurrentThreadId();
 
 			// Get thread for foreground window of IE pop-up
-			Int32 ProcessThread = NativeWin32.GetWindowThreadProcessId(hWnd, 0);
+			Int32 iWindowThreadId = NativeWin32.GetWindowThreadProcessId(hWnd, 0);
 
 			// Attach current thread to foreground IE pop-up thread
-			NativeWin32.AttachThreadInput(AttachThread, ProcessThread, true);
+			NativeWin32.AttachThreadInput(iCurrentThreadId, iWindowThreadId, true);
 
 			// Activate Foreground window
 			NativeWin32.SetActiveWindow(hWnd);
 
 			// Detach threads
-			NativeWin32.AttachThreadInput(AttachThread, ProcessThread, false);
+			NativeWin32.AttachThreadInput(iCurrentThreadId, iWindowThreadId, false);
 		}
 
 		/// <summary>
@@ -496,8 +496,8 @@ namespace WebEcs
 
 			try
 			{
-				// Snapshot of all processes and threads (TH32CS_SNAPPROCESS | TH32CS_SNAPTHREAD)
-				hProcessSnapShot = NativeWin32.CreateToolhelp32Snapshot(6, 0);
+				// Snapshot of all processes and threads
+				hProcessSnapShot = NativeWin32.CreateToolhelp32Snapshot(NativeWin32.TH32CS_SNAPPROCESS | NativeWin32.TH32CS_SNAPTHREAD, 0);
 
 				NativeWin32.PROCESSENTRY32 peProcessEntry;
 				peProcessEntry           = new NativeWin32.PROCESSENTRY32();
@@ -554,8 +554,8 @@ namespace WebEcs
 						// The delegate wraps SearchCallBack for the native enumeration. It only
 						// has to stay alive for the duration of the synchronous EnumThreadWindows
 						// call.
-						NativeWin32.EnumThreadProc EnumThreadProc = new NativeWin32.EnumThreadProc(SearchCallBack);
-						NativeWin32.EnumThreadWindows(teThreadEntry.th32ThreadId, EnumThreadProc, IntPtr.Zero);
+						NativeWin32.EnumThreadProc threadCallBack = new NativeWin32.EnumThreadProc(SearchCallBack);
+						NativeWin32.EnumThreadWindows(teThreadEntry.th32ThreadId, threadCallBack, IntPtr.Zero);
 					}
 					while(NativeWin32.Thread32Next(hSnapshot, ref teThreadEntry));
 				}
@@ -592,9 +592,9 @@ namespace WebEcs
 			{
 				foreach (System.Diagnostics.ProcessThread pProcessThread in pProcess.Threads)
 				{
-					Int32 iThreadId                         = (Int32) pProcessThread.Id;
-					NativeWin32.EnumThreadProc EnumThreadProc = new NativeWin32.EnumThreadProc(SearchCallBack);
-					NativeWin32.EnumThreadWindows(iThreadId, EnumThreadProc, IntPtr.Zero);
+					Int32 iThreadId                         = pProcessThread.Id;
+					NativeWin32.EnumThreadProc threadCallBack = new NativeWin32.EnumThreadProc(SearchCallBack);
+					NativeWin32.EnumThreadWindows(iThreadId, threadCallBack, IntPtr.Zero);
 				}
 			}
 			catch
