@@ -67,9 +67,9 @@ namespace WebEcs
 
             // Only the time of day is recorded, so entries from different days cannot be told
             // apart.
-            string szFullMessage = "[" + DateTime.Now.ToLongTimeString() + "] ";
+            string szTimeStamp = "[" + DateTime.Now.ToLongTimeString() + "] ";
 
-            IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szFullMessage + szLogMessage);
+            IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szTimeStamp + szLogMessage);
 
             IedXmlCaptureWriter.Flush();
         }
@@ -193,12 +193,12 @@ namespace WebEcs
 
         public void OpenUrl(string sUrlToOpen, bool bWait)
         {
-            object oMimeType = null;
+            object oName = null;
+            object oFeatures = null;
             object oReplace = null;
-            object oWhat = null;
 
 	        HTMLDocument doc = ieMain.Document.DomDocument as HTMLDocument;
-	        doc.open( sUrlToOpen, oMimeType, oReplace, oWhat );
+	        doc.open( sUrlToOpen, oName, oFeatures, oReplace );
 
             if( bWait )
                 WaitForPage();
@@ -1418,11 +1418,11 @@ namespace WebEcs
         {
             HTMLDocument htmlDocument = ieMain.Document.DomDocument as HTMLDocument;
             HTMLSelectElement htmlDropBox = htmlDocument.all.item(sDropBoxName, 0) as HTMLSelectElement;
-            IHTMLDocument4 iHtmlDocument = htmlDropBox.document as IHTMLDocument4;
+            IHTMLDocument4 htmlDocument4 = htmlDropBox.document as IHTMLDocument4;
 
             object oEvent = null;
-            object oObject = iHtmlDocument.CreateEventObject(ref oEvent);
-            ((IHTMLElement3)htmlDropBox).FireEvent(sEventName, ref oObject);
+            object oEventObject = htmlDocument4.CreateEventObject(ref oEvent);
+            ((IHTMLElement3)htmlDropBox).FireEvent(sEventName, ref oEventObject);
 
             if (bWait)
                 WaitForPage();
@@ -1941,7 +1941,7 @@ namespace WebEcs
             string sOutHtml = "";
             string sInnerHtml = "";
             string sInnerText = "";
-            string sTemp = "";
+            string sCellHtml = "";
             bool bFoundLink = false;
 
             foreach (IHTMLElement htmlElement in htmlElementCollection)
@@ -1970,11 +1970,11 @@ namespace WebEcs
                     if (bFoundLink)
                     {
                         sOutHtml = htmlElement.outerHTML;
-                        sTemp = htmlElement.innerHTML;
+                        sCellHtml = htmlElement.innerHTML;
 
                         foreach (string sRange in alRange)
                         {
-                            if ((sRange != null) && (sTemp.ToUpper().IndexOf(sRange.ToUpper()) >= 0))
+                            if ((sRange != null) && (sCellHtml.ToUpper().IndexOf(sRange.ToUpper()) >= 0))
                             {
                                 WriteCaptureLogMessage("Found file name '" + sInnerText + "'", 0);
                                 alFileNames.Add(sInnerText);
@@ -1982,7 +1982,7 @@ namespace WebEcs
                                 // cells in the same row add empty strings.
                                 sInnerHtml = "";
                                 sInnerText = "";
-                                sTemp = "";
+                                sCellHtml = "";
                             }
                         }
                     }
@@ -2138,14 +2138,14 @@ namespace WebEcs
                                                     if ((bFoundDate == true) && (bFoundFilename != false) && (bFoundType != false) && (bFoundLink != false))
                                                     {
                                                         WriteCaptureLogMessage("*******all components were found, add the the file!!!****** " + sFilename+"", 0);
-                                                        int iTemp =1;
+                                                        int iSuffix =1;
                                                         // Hashtable.Add throws on a duplicate key, so the
-                                                        // name is changed until it is unique. iTemp never
+                                                        // name is changed until it is unique. iSuffix never
                                                         // changes, so a repeat of "a.pdf" becomes "a.pdf1",
                                                         // then "a.pdf11", and so on.
                                                         while (htFileList.ContainsKey(sFilename))
                                                         {
-                                                            sFilename = sFilename.Trim() + iTemp.ToString();
+                                                            sFilename = sFilename.Trim() + iSuffix.ToString();
                                                         }
 
                                                         htFileList.Add(sFilename, sLink);
@@ -2312,13 +2312,13 @@ namespace WebEcs
                                                     if ((bFoundDate == true) && (bFoundFilename != false) && (bFoundType != false) && (bFoundLink != false))
                                                     {
                                                         WriteCaptureLogMessage("*******all components were found, add the the file!!!****** " + sFilename + "", 0);
-                                                        int iTemp = 1;
+                                                        int iSuffix = 1;
                                                         // Keys are made unique by appending "1" again and
                                                         // again, because Hashtable.Add throws on a duplicate
                                                         // name.
                                                         while (htFileList.ContainsKey(sFilename))
                                                         {
-                                                            sFilename = sFilename.Trim() + iTemp.ToString();
+                                                            sFilename = sFilename.Trim() + iSuffix.ToString();
                                                         }
 
                                                         htFileList.Add(sFilename, sLink);
@@ -2382,7 +2382,7 @@ namespace WebEcs
         public void ExecuteJavaScript3(string ScriptToExecute, bool bWait)
         {
             HTMLDocument htmlDocument = ieMain.Document.DomDocument as HTMLDocument;
-            object oHtmlWindow = htmlDocument.Script as object;
+            object oHtmlWindow = htmlDocument.Script;
 
             oHtmlWindow.GetType().InvokeMember( ScriptToExecute, System.Reflection.BindingFlags.InvokeMethod, null, oHtmlWindow, null);
 
@@ -3037,7 +3037,7 @@ namespace WebEcs
             string sOutHtml = "";
             string sInnerHtml = "";
             string sInnerText = "";
-            string sTemp = "";
+            string sCellHtml = "";
             bool bFoundLink = false;
 
             foreach (IHTMLElement htmlElement in htmlElementCollection)
@@ -3063,17 +3063,17 @@ namespace WebEcs
                     if (bFoundLink)
                     {
                         sOutHtml = htmlElement.outerHTML;
-                        sTemp = htmlElement.innerHTML;
+                        sCellHtml = htmlElement.innerHTML;
 
                         foreach (string sRange in alRange)
                         {
-                            if ((sRange != null) && (sTemp.ToUpper().IndexOf(sRange.ToUpper()) >= 0))
+                            if ((sRange != null) && (sCellHtml.ToUpper().IndexOf(sRange.ToUpper()) >= 0))
                             {
                                 WriteCaptureLogMessage("Found file name '" + sInnerText + "'", 0);
                                 alFileNames.Add(sInnerText);
                                 sInnerHtml = "";
                                 sInnerText = "";
-                                sTemp = "";
+                                sCellHtml = "";
                             }
                         }
                     }
@@ -3211,7 +3211,7 @@ namespace WebEcs
             SHDocVw.ShellWindows shellWindows = new SHDocVw.ShellWindowsClass();
             // Every shell window whose title contains sTitle is checked, so the last match in the
             // enumeration wins.
-            foreach (SHDocVw.WebBrowser browser in (SHDocVw.IShellWindows)shellWindows)
+            foreach (SHDocVw.WebBrowser browser in shellWindows)
             { 
                 string sLocationName = browser.LocationName;
 
