@@ -8,7 +8,7 @@ using Xunit;
 namespace WebEcs.Tests
 {
     /// <summary>
-    /// The IE driver's public calls (DESIGN.md job 9), on pages that a TestPageServer serves.
+    /// The IE driver's public calls on pages that a TestPageServer serves.
     /// </summary>
     public class WebDriverTests : IDisposable
     {
